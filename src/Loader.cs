@@ -399,8 +399,6 @@ namespace BriraFen.Lbw.Database
 				Setup.Connect(connectionstring, databasename);
 				Setup.Run();
 				Setup.Disconnect();
-
-				ErrorCode = Result_Okay;
 			}
 			catch (Exception e)
 			{
@@ -485,9 +483,10 @@ namespace BriraFen.Lbw.Database
 					{
 						this.DBUpdater.Connect();
 						this.DBUpdater.Run();
-						ErrorCode = Result_Okay;
 
-						this.Log(string.Format(this.ResourceManager.GetString("txtDatenbankupdateErfolgreich"), this.DBUpdater.IstVersion.ToString(), this.DBUpdater.SollVersion.ToString()), EventLogEntryType.Information);
+						// A failed version has set Stop and the exit code 1; no success is logged then.
+						if (!this.DBUpdater.Stop)
+							Log(string.Format(this.ResourceManager.GetString("txtDatenbankupdateErfolgreich"), this.DBUpdater.IstVersion.ToString(), this.DBUpdater.SollVersion.ToString()), EventLogEntryType.Information);
 					}
 					else if (this.DBUpdater.SollVersion == this.DBUpdater.IstVersion)
 					{

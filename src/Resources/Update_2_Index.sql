@@ -1,0 +1,3 @@
+PRINT N'Index [IX_Translation_Sprache] wird angelegt'
+CREATE INDEX [IX_Translation_Sprache] ON [Translation] ([Sprache], [Key], [Property])
+GO
