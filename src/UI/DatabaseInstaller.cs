@@ -333,12 +333,15 @@ namespace BriraFen.Lbw.Database.UI
             foreach (Step step in this.Setup)
             {
                 // Steps get the same remove-then-add treatment; the before-run log writes "Text
-                // ..." without a line feed, so the result lands on the same line.
+                // ..." without a line feed, so " OK!" after the run lands on the same line.
                 step.BeforeRun -= new XEventHandler(this.Step_BeforeRun);
                 step.BeforeRun += new XEventHandler(this.Step_BeforeRun);
                 
-                step.BeforeRun -= new XEventHandler(this.Step_AfterRun);
-                step.BeforeRun += new XEventHandler(this.Step_AfterRun);
+                step.AfterRun -= new XEventHandler(this.Step_AfterRun);
+                step.AfterRun += new XEventHandler(this.Step_AfterRun);
+
+                step.ErrorOccured -= new XEventHandler(this.Step_ErrorOccured);
+                step.ErrorOccured += new XEventHandler(this.Step_ErrorOccured);
             }
         }              
 

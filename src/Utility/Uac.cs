@@ -28,7 +28,7 @@ namespace BriraFen.Lbw.Database.Utility {
 
         /// <summary>Zeigt das Schild-Symbol auf der Schaltfläche.</summary>
         internal static void AddShieldToButton(Button button) {
-            button.Image = new Icon(SystemIcons.Shield, 16, 16).ToBitmap();
+            button.Image = new Bitmap(SystemIcons.Shield.ToBitmap(), 16, 16);
             button.ImageAlign = ContentAlignment.MiddleLeft;
             button.TextImageRelation = TextImageRelation.ImageBeforeText;
         }
