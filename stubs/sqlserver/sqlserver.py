@@ -434,9 +434,8 @@ class Session(socketserver.BaseRequestHandler):
         return envchange(1, b_varchar(name), b_varchar(old)) + message(0xAB, 5701, 0, "Changed database context to '%s'." % name)
 
     def reset(self):
-        if self.tran:
+        if self.db.in_transaction:
             self.db.execute('ROLLBACK')
-            self.tran = 0
         out = self.use(self.login_db) if self.dbname.lower() != self.login_db.lower() else b''
         return out + envchange(18)
 
@@ -460,7 +459,7 @@ class Session(socketserver.BaseRequestHandler):
             return envchange(8, b'\x08' + struct.pack('<Q', self.tran)) + done()
         if kind in (7, 8):
             old = struct.pack('<Q', self.tran)
-            if self.tran:
+            if self.db.in_transaction:
                 self.db.execute('COMMIT' if kind == 7 else 'ROLLBACK')
             return envchange(9 if kind == 7 else 10, b'\x00', b'\x08' + old) + done()
         return message(0xAA, 50000, 16, 'Transaction request %d is not supported' % kind) + done(2)
@@ -508,12 +507,11 @@ class Session(socketserver.BaseRequestHandler):
             return done(more, token=token)
         if w[0] in ('begin', 'commit', 'rollback'):
             self.db.execute({'begin': 'BEGIN', 'commit': 'COMMIT', 'rollback': 'ROLLBACK'}[w[0]])
-            self.tran = self.tran + 1 if w[0] == 'begin' else 0
             return done(more, token=token)
         start = next(i for i, t in enumerate(toks) if t[0] == 'w')
         if w[0] == 'print':
             value = self.db.execute('SELECT ' + translate(toks[start + 1:]), params).fetchone()[0]
-            return message(0xAB, 0, 0, str(value)) + done(more, token=token)
+            return message(0xAB, 0, 0, str(value)) + (b'' if more else done(token=token))
         sql = translate(toks, ddl=w[0] in ('create', 'alter'))
         cur = self.db.execute(sql, params)
         if cur.description:
