@@ -85,6 +85,13 @@ namespace BriraFen.Lbw.Database.Tests
 				// eine bestehende Datenbank ergibt eine Warnung
 				Klick(di, "linkTest_LinkClicked");
 				Assert.Equal(new string[] { "Warnung: Die Datenbank '" + db + "' existiert bereits." }, meldungen);
+
+				// ihre Tabellen bestehen schon: der Schritt schlägt fehl und steht ohne OK
+				Klick(di, "pb_ok_Click");
+				log = Feld<TextBox>(di, "tbFeedback").Text;
+				Assert.Contains("Tabellen anlegen ...Error in Tabellen anlegen -> ", log);
+				Assert.DoesNotContain("Tabellen anlegen ... OK!", log);
+				Assert.EndsWith("Die Datenbank wurde nicht installiert.", log);
 			}
 		}
 
@@ -122,6 +129,12 @@ namespace BriraFen.Lbw.Database.Tests
 			{
 				File.Delete(lbw);
 			}
+		}
+
+		[Fact]
+		public void UpdateFensterOhneErreichbarenServerEndetMit1()
+		{
+			Assert.Equal(1, Loader.Main(new string[] { "/c:server=127.0.0.1,1;database=Lbw;uid=sa;pwd=x;connect timeout=2" }));
 		}
 
 		[Fact]
