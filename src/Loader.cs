@@ -294,7 +294,6 @@ namespace BriraFen.Lbw.Database
 				{
 					// Windows Installer Instanz anzeigen
 					InstallDatabaseWindows();
-					ErrorCode = Result_Okay;			
 				}
 				else
 				{
@@ -670,14 +669,24 @@ namespace BriraFen.Lbw.Database
 		private static void Log(string msg, EventLogEntryType logtype)
 		{
 			// Creating an event source needs administrator rights. The source is registered in the
-			// Application log only on first use.
-			if(!EventLog.SourceExists("Liegenschaftsbewertung Datenbank Update"))
+			// Application log only on first use; where that or the entry fails, the message goes to
+			// the console instead.
+			try
 			{
-				EventLog.CreateEventSource("Liegenschaftsbewertung Datenbank Update", "Application");
+				if(!EventLog.SourceExists("Liegenschaftsbewertung Datenbank Update"))
+				{
+					EventLog.CreateEventSource("Liegenschaftsbewertung Datenbank Update", "Application");
+				}
+				using(EventLog eventLog = new EventLog())
+				{
+					eventLog.Source = "Liegenschaftsbewertung Datenbank Update";
+					eventLog.WriteEntry(msg, logtype);
+				}
 			}
-			EventLog eventLog = new EventLog();
-			eventLog.Source = "Liegenschaftsbewertung Datenbank Update";
-			eventLog.WriteEntry(msg, logtype);
+			catch(Exception)
+			{
+				Out(msg);
+			}
 		}
 
 		/// <summary>

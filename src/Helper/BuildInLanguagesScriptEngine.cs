@@ -258,7 +258,7 @@ namespace BriraFen.Lbw.Database.Helper
 
                     sb.AppendLine(string.Format(
                                 "DELETE FROM [Translation] " +
-                                "WHERE [Key]='{0}' AND [Property]='{1}' AND [Sprache]='{2}'",
+                                "WHERE [Key]=N'{0}' AND [Property]=N'{1}' AND [Sprache]=N'{2}'",
                         key, property, sprache));
 
                     if (i % 1000 == 0)
@@ -320,7 +320,7 @@ namespace BriraFen.Lbw.Database.Helper
                 }
                 finally
                 {
-                    if (!sDr.IsClosed)
+                    if (sDr != null && !sDr.IsClosed)
                     { sDr.Close(); }
                 }
                 return res;
@@ -330,7 +330,8 @@ namespace BriraFen.Lbw.Database.Helper
         /// <summary>
         /// Makes sure a row for the language exists in [Language] and that it is its own default:
         /// an existing row gets DefaultLanguage reset to its Id, and a new row is appended with
-        /// Ordinal equal to the current row count.
+        /// Ordinal equal to the current row count. Without a DefaultLanguage column only the row
+        /// is ensured.
         /// </summary>
         private void CheckDefaultLanguage(string id, string bezeichnung)
         {
@@ -338,6 +339,7 @@ namespace BriraFen.Lbw.Database.Helper
             SqlDataReader sDr = null;
             string default_language = string.Empty;
             int new_ordinal = -1;
+            bool mit_default = this.CanCleanLanguage;
 
             try
             {
@@ -354,7 +356,7 @@ namespace BriraFen.Lbw.Database.Helper
                 if (sDr.HasRows)
                 {
                     sDr.Read();
-                    default_language = sDr["DefaultLanguage"].ToString();
+                    default_language = mit_default ? sDr["DefaultLanguage"].ToString() : id;
                     // The reader must be closed before the UPDATE, because the connection cannot
                     // run a second command while a reader is open on it.
                     if (id != default_language)
@@ -390,6 +392,8 @@ namespace BriraFen.Lbw.Database.Helper
 
                     sCmd = new SqlCommand("INSERT INTO [Language] ([Id], [Bezeichnung], [DefaultLanguage], [Ordinal]) " +
                                           "VALUES (@Id, @Bezeichnung, @DefaultLanguage, @Ordinal)");
+                    if (!mit_default)
+                    { sCmd.CommandText = "INSERT INTO [Language] ([Id], [Bezeichnung], [Ordinal]) VALUES (@Id, @Bezeichnung, @Ordinal)"; }
                     sCmd.Connection = this.Connection;
                     sCmd.Transaction = this.Transaction;
                     sCmd.CommandTimeout = this.Connection.ConnectionTimeout;
@@ -413,7 +417,7 @@ namespace BriraFen.Lbw.Database.Helper
             }
             finally
             {
-                if (!sDr.IsClosed)
+                if (sDr != null && !sDr.IsClosed)
                 { sDr.Close(); }
             }
         }
@@ -452,7 +456,7 @@ namespace BriraFen.Lbw.Database.Helper
             }
             finally
             {
-                if (!sDr.IsClosed)
+                if (sDr != null && !sDr.IsClosed)
                 { sDr.Close(); }
             }
             return languages;
@@ -490,7 +494,7 @@ namespace BriraFen.Lbw.Database.Helper
             }
             finally
             {
-                if (!sDr.IsClosed)
+                if (sDr != null && !sDr.IsClosed)
                 { sDr.Close(); }
             }
             return language;
@@ -785,7 +789,7 @@ namespace BriraFen.Lbw.Database.Helper
             }
             finally
             {
-                if (!sDr.IsClosed)
+                if (sDr != null && !sDr.IsClosed)
                 { sDr.Close(); }
             }
             return dt;
@@ -847,7 +851,7 @@ namespace BriraFen.Lbw.Database.Helper
             }
             finally
             {
-                if (!sDr.IsClosed)
+                if (sDr != null && !sDr.IsClosed)
                 { sDr.Close(); }
             }
             return dt;

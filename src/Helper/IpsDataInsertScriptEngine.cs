@@ -88,6 +88,13 @@ namespace BriraFen.Lbw.Database.Helper
 			{
 				throw e;
 			}
+			finally
+			{
+				if(cmd != null)
+				{
+					cmd.Dispose();
+				}
+			}
 		}
 
 

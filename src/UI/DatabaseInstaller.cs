@@ -303,7 +303,7 @@ namespace BriraFen.Lbw.Database.UI
             if (this.tbServers.Text.ToString() == string.Empty)
                 msg.Append(this.ResourceManager.GetString("txtServerInstanz")).Append(Environment.NewLine);
 
-            if (this.tbUser.Text.Trim() == string.Empty)
+            if (!this.IsWindowsAuthentication && this.tbUser.Text.Trim() == string.Empty)
                 msg.Append(this.ResourceManager.GetString("txtBenutzernamen")).Append(Environment.NewLine);
 
             if (this.tbDatabase.Text.Trim() == string.Empty)

@@ -360,6 +360,7 @@ namespace BriraFen.Lbw.Database.UI
 				{
 					components.Dispose();
 				}
+				this.timer.Dispose();
 			}
 			base.Dispose( disposing );
 		}

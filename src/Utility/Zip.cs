@@ -42,7 +42,13 @@ namespace BriraFen.Lbw.Database.Utility {
                     list1 = new byte[v_length];
                     mso.Position = 0;
                     using (System.IO.Compression.GZipStream gs = new System.IO.Compression.GZipStream(mso, System.IO.Compression.CompressionMode.Decompress)) {
-                        gs.Read(list1, 0, list1.Length);
+                        // A read may return fewer bytes than asked for, so it repeats until the
+                        // output is full or the data ends.
+                        int offset = 0;
+                        int count;
+                        while (offset < list1.Length && (count = gs.Read(list1, offset, list1.Length - offset)) > 0) {
+                            offset += count;
+                        }
                     }
                 }
             } else {

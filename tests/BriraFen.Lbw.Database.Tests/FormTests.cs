@@ -113,6 +113,17 @@ namespace BriraFen.Lbw.Database.Tests
 				Assert.Equal("Die Verbindung ist fehlgeschlagen." + Environment.NewLine, Feld<TextBox>(di, "tbFeedback").Text);
 				Assert.False(Feld<Button>(di, "pb_ok").Enabled);
 			}
+
+			meldungen.Clear();
+			using(DatabaseInstaller di = Installer("", "Egal"))
+			{
+				// die Windows-Anmeldung braucht keinen Benutzernamen; hier wird sie abgewiesen
+				Feld<CheckBox>(di, "chkWindows").Checked = true;
+				Feld<TextBox>(di, "tbUser").Text = "";
+				Klick(di, "pb_ok_Click");
+				Assert.Empty(meldungen);
+				Assert.StartsWith("Fehler:" + Environment.NewLine, Feld<TextBox>(di, "tbFeedback").Text);
+			}
 		}
 
 		[Fact]

@@ -86,5 +86,18 @@ namespace BriraFen.Lbw.Database.Tests
 			Assert.Equal("Datei", server.Scalar(db, "SELECT [Wert] FROM [Translation] WHERE [Key] = N'MenuDatei' AND [Sprache] = N'fr'"));
 			Assert.Equal(0, server.Anzahl(db, "SELECT Count(*) FROM [Translation] WHERE [Key] = N'NurFr'"));
 		}
+
+		[Fact]
+		public void OhneSpalteDefaultLanguageWirdNichtAngeglichen()
+		{
+			string db = server.NeuerName("OhneStandard");
+			server.Installiere(db);
+
+			ErneutAusfuehren(db, "ALTER TABLE [Language] DROP COLUMN [DefaultLanguage]\n" +
+								 "DELETE FROM [Language] WHERE [Id] = N'sl'");
+
+			Assert.Equal(2, server.Anzahl(db, "SELECT [Ordinal] FROM [Language] WHERE [Id] = N'sl'"));
+			Assert.Equal(4, server.Anzahl(db, "SELECT Count(*) FROM [Translation] WHERE [Locked] = 1 AND [Sprache] = N'sl'"));
+		}
 	}
 }

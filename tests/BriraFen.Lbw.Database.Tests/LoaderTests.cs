@@ -87,5 +87,20 @@ namespace BriraFen.Lbw.Database.Tests
 			Assert.Equal(1, Loader.Main(new string[] { "/mode:update", "/c:" + server.Datenbank(db) }));
 			Assert.Equal(1, server.Anzahl(db, "SELECT MAX([Nummer]) FROM [DbVersion]"));
 		}
+
+		[Fact]
+		public void UpdateOhneBeschreibbaresEreignisprotokollEndetMit1()
+		{
+			// die Ereignisquelle lässt sich nicht anlegen
+			Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:/dev/null/lbw-eventlog");
+			try
+			{
+				Assert.Equal(1, Loader.Main(new string[] { "/mode:update", "/c:server=127.0.0.1,1;database=Lbw;uid=sa;pwd=x;connect timeout=2" }));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
+			}
+		}
 	}
 }
