@@ -1,4 +1,5 @@
 using System.IO;
+using System.IO.Compression;
 
 namespace BriraFen.Lbw.Database.Utility {
 
@@ -7,66 +8,61 @@ namespace BriraFen.Lbw.Database.Utility {
     /// header holding 10.
     /// </summary>
     public static class Zip {
-        public static byte[] Compress(byte[] list) {
+        public static byte[] Compress(byte[] data) {
             using (MemoryStream mso = new MemoryStream()) {
                 // leaveOpen is true so mso can still be read after the gzip stream is closed.
-                using (System.IO.Compression.GZipStream gs = new System.IO.Compression.GZipStream(mso, System.IO.Compression.CompressionMode.Compress, true)) {
-                    gs.Write(list, 0, list.Length);
+                using (GZipStream gs = new GZipStream(mso, CompressionMode.Compress, true)) {
+                    gs.Write(data, 0, data.Length);
                     // Closing flushes the gzip trailer into mso; reading earlier would give
                     // incomplete data.
                     gs.Close();
                     mso.Position = 0;
-                    using (MemoryStream ms = new MemoryStream()) {
-                        byte[] list1 = new byte[mso.Length];
-                        mso.Read(list1, 0, list1.Length);
-                        byte[] tmp = new byte[list1.Length + 4];
-                        System.Buffer.BlockCopy(list1, 0, tmp, 4, list1.Length);
-                        // Header uses BitConverter byte order, so Decompress must run with the
-                        // same byte order.
-                        System.Buffer.BlockCopy(System.BitConverter.GetBytes(list.Length), 0, tmp, 0, 4);
-                        return tmp;
-                    }
+                    byte[] compressed = new byte[mso.Length];
+                    mso.Read(compressed, 0, compressed.Length);
+                    byte[] packed = new byte[compressed.Length + 4];
+                    System.Buffer.BlockCopy(compressed, 0, packed, 4, compressed.Length);
+                    // Header uses BitConverter byte order, so Decompress must run with the
+                    // same byte order.
+                    System.Buffer.BlockCopy(System.BitConverter.GetBytes(data.Length), 0, packed, 0, 4);
+                    return packed;
                 }
             }
         }
 
-        public static byte[] Decompress(byte[] list) {
-            int v_length = 0;
-            byte[] list1 = null;
+        public static byte[] Decompress(byte[] packed) {
+            int length = 0;
+            byte[] data = null;
             // Empty input yields an empty array instead of reading a header.
-            if (list.Length > 0) {
-                v_length = System.BitConverter.ToInt32(list, 0);
+            if (packed.Length > 0) {
+                length = System.BitConverter.ToInt32(packed, 0);
                 using (MemoryStream mso = new MemoryStream()) {
-                    mso.Write(list, 4, list.Length - 4);
+                    mso.Write(packed, 4, packed.Length - 4);
                     // Output size comes only from the stored length header.
-                    list1 = new byte[v_length];
+                    data = new byte[length];
                     mso.Position = 0;
-                    using (System.IO.Compression.GZipStream gs = new System.IO.Compression.GZipStream(mso, System.IO.Compression.CompressionMode.Decompress)) {
+                    using (GZipStream gs = new GZipStream(mso, CompressionMode.Decompress)) {
                         // A read may return fewer bytes than asked for, so it repeats until the
                         // output is full or the data ends.
                         int offset = 0;
                         int count;
-                        while (offset < list1.Length && (count = gs.Read(list1, offset, list1.Length - offset)) > 0) {
+                        while (offset < data.Length && (count = gs.Read(data, offset, data.Length - offset)) > 0) {
                             offset += count;
                         }
                     }
                 }
             } else {
-                list1 = new byte[0];
+                data = new byte[0];
             }
-            return list1;
+            return data;
         }
 
         public static byte[] String2Byte(string compressed_base64) {
             byte[] compressed = System.Convert.FromBase64String(compressed_base64);
-            byte[] stream = Decompress(compressed);
-            return stream;
+            return Decompress(compressed);
         }
 
-        public static string ByteToString(byte[] stream) {
-            byte[] list = Compress(stream);
-            string compressed_base64 = System.Convert.ToBase64String(list);
-            return compressed_base64;
+        public static string ByteToString(byte[] data) {
+            return System.Convert.ToBase64String(Compress(data));
         }
     }
 }
