@@ -441,7 +441,6 @@ namespace BriraFen.Lbw.Database
 		/// <param name="e"></param>
 		private void Step_AfterRun(object sender, XEventArgs e)
 		{
-			Step step = (Step)e.Tag;
 			Console.Write(" OK!");
 			Out("");
 		}

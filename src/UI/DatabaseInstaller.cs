@@ -97,7 +97,7 @@ namespace BriraFen.Lbw.Database.UI
                     // or install. The timeout comes from tbTimeout, 15 to 1000 seconds, default
                     // 30.
                     retval = string.Format("server={0};uid={1};pwd={2};pooling=false;timeout={3}",
-                        this.tbServers.Text.ToString(),
+                        this.tbServers.Text,
                         this.tbUser.Text.Trim(),
                         this.tbPasswort.Text.Trim(),
                         this.tbTimeout.Value.ToString()
@@ -106,7 +106,7 @@ namespace BriraFen.Lbw.Database.UI
                 else
                 {
                     retval = string.Format("server={0};trusted_connection=yes;pooling=false;timeout={1}",
-                        this.tbServers.Text.ToString(),
+                        this.tbServers.Text,
                         this.tbTimeout.Value.ToString()
                     );
                 }
@@ -300,7 +300,7 @@ namespace BriraFen.Lbw.Database.UI
         {
             StringBuilder msg = new StringBuilder();
 
-            if (this.tbServers.Text.ToString() == string.Empty)
+            if (this.tbServers.Text == string.Empty)
                 msg.Append(this.ResourceManager.GetString("txtServerInstanz")).Append(Environment.NewLine);
 
             if (!this.IsWindowsAuthentication && this.tbUser.Text.Trim() == string.Empty)
@@ -401,7 +401,6 @@ namespace BriraFen.Lbw.Database.UI
 
         private void Step_AfterRun(object sender, XEventArgs e)
         {
-            Step step = (Step)e.Tag;
             this.log(" OK!");
         }
 

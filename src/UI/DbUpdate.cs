@@ -287,7 +287,6 @@ namespace BriraFen.Lbw.Database.UI
     private void addHeader1(string s, bool lf)
     {
       Font font = new Font("Arial", 10, FontStyle.Bold);
-      int n = this.tbInfo.SelectionStart;
 			this.tbInfo.SelectionIndent = 5;
 			this.tbInfo.SelectionLength = s.Length;
       this.tbInfo.SelectionFont = font;
@@ -313,7 +312,6 @@ namespace BriraFen.Lbw.Database.UI
     private void addHeader(string s, bool lf)
     {
       Font font = new Font("Arial", 10, FontStyle.Bold);
-      int n = this.tbInfo.SelectionStart;
 			this.tbInfo.SelectionIndent = 15;
 			this.tbInfo.SelectionLength = s.Length;
       this.tbInfo.SelectionFont = font;
@@ -337,7 +335,6 @@ namespace BriraFen.Lbw.Database.UI
     private void addLine(string s, bool lf)
     {
       Font font = new Font("Arial", 8, FontStyle.Regular);
-      int n = this.tbInfo.SelectionStart;
 			this.tbInfo.SelectionIndent = 25;
 			this.tbInfo.SelectionLength = s.Length;
       this.tbInfo.SelectionFont = font;
