@@ -2,17 +2,17 @@ using System;
 
 namespace BriraFen.Lbw.Database.Utility {
 
-    /// <summary>有關事件引數的訊息</summary>
+    /// <summary>Ereignisdaten mit einem beliebigen Objekt.</summary>
     public class XEventArgs : EventArgs {
-        /// <summary>初始化 XEventArgs 類別的新執行個體。</summary>
-        /// <param name="tag">包含事件資料的物件。</param>
+        /// <summary>Initialisiert die Ereignisdaten.</summary>
+        /// <param name="tag">Das Objekt mit den Ereignisdaten</param>
         public XEventArgs(object tag) {
             // The object is kept as given, with no copy or null check, and the Tag setter can
             // replace it later.
             this.tag = tag;
         }
 
-        /// <summary>取得或設定事件資料。</summary>
+        /// <summary>Die Ereignisdaten</summary>
         public object Tag { get { return tag; } set { tag = value; } }
 
         private object tag;

@@ -1,5 +1,5 @@
 namespace BriraFen.Lbw.Database.Utility {
 
-    /// <summary>代表處理 XEvent 事件的方法。</summary>
+    /// <summary>Methode, die ein Ereignis mit XEventArgs behandelt.</summary>
     public delegate void XEventHandler(object sender, XEventArgs e);
 }
