@@ -600,13 +600,13 @@ namespace BriraFen.Lbw.Database
 			// The argument is lowercased, so "/H" and "-H" also count.
 			para = para.ToLower();
 
-			List<string> tmp = new List<string>();
-			tmp.Add("/?");
-			tmp.Add("/h");
-			tmp.Add("-?");
-			tmp.Add("-h");
+			List<string> helpArguments = new List<string>();
+			helpArguments.Add("/?");
+			helpArguments.Add("/h");
+			helpArguments.Add("-?");
+			helpArguments.Add("-h");
 
-			if(tmp.Contains(para))
+			if(helpArguments.Contains(para))
 			{
 				ret = true;
 			}

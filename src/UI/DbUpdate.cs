@@ -159,12 +159,12 @@ namespace BriraFen.Lbw.Database.UI
     #region updater events
     private void Updater_BeforeRun(object sender, XEventArgs e)
     {
-      this.addHeader1(this.ResourceManager.GetString("txtUpdatewirdgestartet"));
+      this.addMainHeader(this.ResourceManager.GetString("txtUpdatewirdgestartet"));
     }
 
     private void Updater_AfterRun(object sender, BriraFen.Lbw.Database.Utility.XEventArgs e)
     {
-      this.addHeader1(this.ResourceManager.GetString("txtUpdateerfolgreichdurchgefuehrt"));
+      this.addMainHeader(this.ResourceManager.GetString("txtUpdateerfolgreichdurchgefuehrt"));
      	this.lbInfo.Text = this.ResourceManager.GetString("txtUpdateerfolgreich");
 			this.lbCurrent.Text = this.ResourceManager.GetString("txtUpdateerfolgreich");
 			this.lbCurrent.Update();
@@ -230,7 +230,7 @@ namespace BriraFen.Lbw.Database.UI
       this.lbInfo.Text = this.ResourceManager.GetString("txtDatenbankupdate");
       // Meldung entfernen
       this.tbInfo.Text = "";
-      this.addHeader1(this.ResourceManager.GetString("txtDatenbankupdate"));
+      this.addMainHeader(this.ResourceManager.GetString("txtDatenbankupdate"));
 			this.addLine(string.Format(this.ResourceManager.GetString("txtDatenbankVersion"), this.Updater.IstVersion));
 			this.addLine(string.Format(this.ResourceManager.GetString("txtDatenbankSollVersion"), this.Updater.SollVersion));
 			this.addLine("");
@@ -257,9 +257,9 @@ namespace BriraFen.Lbw.Database.UI
       // Meldung entfernen
       this.tbInfo.Text = "";
       // An empty string appends only a line break. This gives a blank spacer line.
-      this.addHeader1("");
-      this.addHeader1(this.ResourceManager.GetString("txtUpdateerfolgreich"));
-      this.addHeader1("");
+      this.addMainHeader("");
+      this.addMainHeader(this.ResourceManager.GetString("txtUpdateerfolgreich"));
+      this.addMainHeader("");
       this.addLine(this.ResourceManager.GetString("txtDatenbankErfolgreich"));
       this.addLine(this.ResourceManager.GetString("txtAktualisiert"));
 			this.addLine("");
@@ -284,7 +284,7 @@ namespace BriraFen.Lbw.Database.UI
     /// <summary>
     /// Same as addHeader and addLine except for format: indent 5, bold 10 pt, red.
     /// </summary>
-    private void addHeader1(string s, bool lf)
+    private void addMainHeader(string s, bool lf)
     {
       Font font = new Font("Arial", 10, FontStyle.Bold);
 			this.tbInfo.SelectionIndent = 5;
@@ -301,9 +301,9 @@ namespace BriraFen.Lbw.Database.UI
       Application.DoEvents();
     }
 
-    private void addHeader1(string s)
+    private void addMainHeader(string s)
     {
-      this.addHeader1(s, true);
+      this.addMainHeader(s, true);
     }
 
     /// <summary>
