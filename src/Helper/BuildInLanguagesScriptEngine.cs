@@ -538,7 +538,7 @@ namespace BriraFen.Lbw.Database.Helper
                         // The lowered first field is compared with "Key", which has an upper-case
                         // letter, so this condition is always true and the fixed Key/Property/Wert
                         // columns are always used.
-                        if (row_values[0].ToString().ToLower() != "Key")
+                        if (row_values[0].ToLower() != "Key")
                         {
                             dt.Columns.Add("Key");
                             dt.Columns.Add("Property");
